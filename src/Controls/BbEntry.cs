@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using XLabs.Forms;
 using XLabs.Forms.Controls;
 
 namespace FenriZa.Controls

@@ -126,9 +126,7 @@ namespace FenriZa.Controls
 												label.FontSize = Double.Parse(kvp.Value) * (Device.Idiom == TargetIdiom.Tablet ? 2 : 1.2);
 												break;
 											case ("FontWeight"):
-												// Any FontWeight value makes the text bold, whatever
-												// it says.
-												label.FontAttributes = FontAttributes.Bold;
+												label.FontAttributes = kvp.Value == "Bold" ? FontAttributes.Bold : FontAttributes.None;
 												break;
 										}
 									}
@@ -200,7 +198,7 @@ namespace FenriZa.Controls
 											label.FontSize = Double.Parse(kvp.Value) * (Device.Idiom == TargetIdiom.Tablet ? 2 : 1.2);
 											break;
 										case ("FontWeight"):
-											label.FontAttributes = FontAttributes.Bold;
+											label.FontAttributes = kvp.Value == "Bold" ? FontAttributes.Bold : FontAttributes.None;
 											break;
 									}
 								}

@@ -1,7 +1,5 @@
 using System.Threading.Tasks;
 using Android.Graphics;
-using Android.Graphics.Drawables;
-using Android.Text;
 using Android.Views;
 using Android.Widget;
 using FenriZa.Controls;
