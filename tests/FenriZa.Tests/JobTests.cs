@@ -1,4 +1,6 @@
+using System;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace FenriZa.Tests
@@ -107,8 +109,8 @@ namespace FenriZa.Tests
 			using var rig = Connect("SN^FontWeight~Normal|SB^FontWeight~Bold");
 			rig.Send("ScreenLayout|Main|Grid~0~0~4~2~~~~SN~grdNormal~~1~A^B#a^b~A#B~1#1`Grid~0~2~4~2~~~~SB~grdBold~~2~C^D#c^d~C#D~1#1");
 			var screen = rig.WaitFor("list");
-			Assert.Contains("header \"A\" cell 0,0 size 14 | \"B\" cell 1,0 size 14" + System.Environment.NewLine, screen);
-			Assert.Contains("row \"a\" cell 0,0 size 14 | \"b\" cell 1,0 size 14" + System.Environment.NewLine, screen);
+			Assert.Contains("header \"A\" cell 0,0 size 14 | \"B\" cell 1,0 size 14" + Environment.NewLine, screen);
+			Assert.Contains("row \"a\" cell 0,0 size 14 | \"b\" cell 1,0 size 14" + Environment.NewLine, screen);
 			Assert.Contains("header \"C\" cell 0,0 size 14 bold | \"D\" cell 1,0 size 14 bold", screen);
 			Assert.Contains("row \"c\" cell 0,0 size 14 bold | \"d\" cell 1,0 size 14 bold", screen);
 		}
@@ -182,14 +184,14 @@ namespace FenriZa.Tests
 		}
 
 		[Fact]
-		public void CrashIsReportedWithoutAskingAndEndsTheApp()
+		public async Task CrashIsReportedWithoutAskingAndEndsTheApp()
 		{
 			using var rig = new Rig();
 			rig.Start();
 			rig.WaitFor("button \"Login\"");
 			rig.Touch("type 2 x");
 			rig.Phone.Touch("tap 7");
-			Assert.True(rig.Phone.Ended.Wait(10000));
+			await rig.Phone.Ended.WaitAsync(TimeSpan.FromSeconds(10));
 			Assert.Contains("Crash report for YOUR_HOCKEYAPP_APP_ID sent: System.FormatException", rig.Printed);
 		}
 	}
