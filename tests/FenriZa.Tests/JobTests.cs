@@ -190,7 +190,7 @@ namespace FenriZa.Tests
 			rig.Start();
 			rig.WaitFor("button \"Login\"");
 			rig.Touch("type 2 x");
-			rig.Phone.Touch("tap 7");
+			_ = rig.Phone.Touch("tap 7");
 			await rig.Phone.Ended.WaitAsync(TimeSpan.FromSeconds(10));
 			Assert.Contains("Crash report for YOUR_HOCKEYAPP_APP_ID sent: System.FormatException", rig.Printed);
 		}
