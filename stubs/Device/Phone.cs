@@ -152,10 +152,10 @@ namespace Device
 				switch (element)
 				{
 					case Entry entry:
-						lines.Add(Touchable(entry) + "entry \"" + entry.Text + "\"" + Style(entry) + (entry.IsFocused ? " focused" : string.Empty));
+						lines.Add(Touchable(entry) + "entry \"" + entry.Text + "\"" + Style(entry));
 						break;
 					case Button button:
-						lines.Add(Touchable(button) + "button \"" + button.Text + "\"" + Style(button) + (button.IsFocused ? " focused" : string.Empty));
+						lines.Add(Touchable(button) + "button \"" + button.Text + "\"" + Style(button));
 						break;
 					case Switch toggle:
 						lines.Add(Touchable(toggle) + "switch " + (toggle.IsToggled ? "on" : "off") + Style(toggle));
@@ -206,8 +206,8 @@ namespace Device
 		}
 
 		/// <summary>
-		/// Where a view sits in its grid, and how it is drawn: text colour, background, font size and
-		/// weight, a list's row height.
+		/// Where a view sits in its grid, how it is drawn (text colour, background, font size and
+		/// weight, a list's row height), and whether it has the focus.
 		/// </summary>
 		private static string Style(VisualElement element)
 		{
@@ -237,7 +237,7 @@ namespace Device
 			{
 				style += " row height " + list.RowHeight;
 			}
-			return style;
+			return element.IsFocused ? style + " focused" : style;
 		}
 	}
 }
