@@ -27,8 +27,8 @@ namespace FenriZa
 		private Entry txtPort = new Entry { Text = Settings.Port.ToString() };
 		private Entry txtDeviceType = new Entry { Text = Settings.DeviceType };
 		private Entry txtDeviceId = new Entry { Text = Settings.DeviceId };
-		private Switch swAutoLogin = new Switch { IsToggled = false };
-		private Switch swAutoShowKeyboard = new Switch { IsToggled = false };
+		private Switch swAutoLogin = new Switch { IsToggled = Settings.AutoLogin };
+		private Switch swAutoShowKeyboard = new Switch { IsToggled = Settings.AutoShowKeyboard };
 
 		public App()
 		{
@@ -123,14 +123,21 @@ namespace FenriZa
 		}
 
 		/// <summary>
-		/// int.Parse throws on a non-numeric port, before anything is saved or sent.
+		/// A non-numeric port shows an alert, and nothing is saved or sent.
 		/// </summary>
 		private void Login()
 		{
+			int port;
+			if (!int.TryParse(this.txtPort.Text, out port))
+			{
+				this.MainPage.DisplayAlert("Error", "Invalid port", "OK");
+				return;
+			}
+
 			var subscriptionInfo = new SubscriptionInformation
 			{
 				HostName = this.txtHostName.Text, 
-				Port = int.Parse(this.txtPort.Text), 
+				Port = port, 
 				DeviceId = this.txtDeviceId.Text, 
 				DeviceType = this.txtDeviceType.Text, 
 				LicenseCode = "LicenseCode",
@@ -142,11 +149,7 @@ namespace FenriZa
 			Settings.DeviceId = subscriptionInfo.DeviceId;
 			Settings.DeviceType = subscriptionInfo.DeviceType;
 
-			// Only ever turns auto login on; leaving the switch off keeps an earlier true value.
-			if (this.swAutoLogin.IsToggled)
-			{
-				Settings.AutoLogin = true;
-			}
+			Settings.AutoLogin = this.swAutoLogin.IsToggled;
 
 			Settings.AutoShowKeyboard = this.swAutoShowKeyboard.IsToggled;
 
@@ -165,6 +168,9 @@ namespace FenriZa
 
 			if (!auto)
 			{
+				// Auto login is turned off so that OnStart shows the login form, where its switch
+				// still shows the earlier choice.
+				Settings.AutoLogin = false;
 				this.OnStart();
 				return;
 			}

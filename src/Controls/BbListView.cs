@@ -72,9 +72,7 @@ namespace FenriZa.Controls
 			ControlData data = dA.Item1;
 			SkinInformation style = dA.Item2;
 
-			// Runs before the null checks below, so null ColumnHeaders throws here rather than
-			// being skipped.
-			List<string> headers = data.ColumnHeaders.ToList();
+			List<string> headers = data?.ColumnHeaders?.ToList();
 
 			if (data != null && data.ColumnHeaders != null && !string.IsNullOrEmpty(data.ColumnHeaders.First()))
 			{
@@ -161,9 +159,9 @@ namespace FenriZa.Controls
 			base.OnBindingContextChanged();
 
 			Tuple<ControlData, List<string>, SkinInformation> dA = (Tuple < ControlData, List<string>, SkinInformation >)BindingContext;
-			ControlData style = dA.Item1;
-			List<string> data = dA.Item2;
-			SkinInformation info = dA.Item3;
+			ControlData style = dA?.Item1;
+			List<string> data = dA?.Item2;
+			SkinInformation info = dA?.Item3;
 
 			if (data != null)
 			{

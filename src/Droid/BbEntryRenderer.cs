@@ -27,7 +27,8 @@ namespace FenriZa.Droid
 
             if (Control != null)
             {
-                // Subscribed on each element change and never removed.
+                // The native control is kept across element changes, so the handler is added once.
+                Control.FocusChange -= Control_FocusChange;
                 Control.FocusChange += Control_FocusChange;
             }
         }

@@ -22,7 +22,7 @@ namespace FenriZa.Services
 
         public DeviceInformation DeviceInformation { get; set; }
 
-        public SkinInformation SkinInformation { get; set; }
+        public SkinInformation SkinInformation { get; set; } = new SkinInformation { Items = new List<SkinInfoItem>() };
 
         public System.Threading.Timer Timer { get; set; }
 
@@ -35,6 +35,8 @@ namespace FenriZa.Services
         private Dictionary<int, View> TabControls = new Dictionary<int, View>();
 
         private Dictionary<string, Button> ActiveButtons = new Dictionary<string, Button>();
+
+        private System.Threading.SemaphoreSlim Sending = new System.Threading.SemaphoreSlim(1, 1);
 
         public FenriZaService (RootPage page)
         {
@@ -227,7 +229,15 @@ namespace FenriZa.Services
             if (DateTime.Now - LastMessage > TimeSpan.FromSeconds(65))
             {
                 var heartBeat = new HeartbeatMessage { DeviceId = SubscriptionInformation.DeviceId };
-                await SendMessage(heartBeat);
+                try
+                {
+                    await SendMessage(heartBeat);
+                }
+                catch
+                {
+                    // Left to RunProcess: its read fails on the same lost connection and restarts,
+                    // or a restart is already disposing it.
+                }
                 LastMessage = DateTime.Now;
             }
         }
@@ -298,6 +308,8 @@ namespace FenriZa.Services
 
             // render all controls from left to right, top to bottom
             ActiveButtons.Clear();
+            ActiveFields.Clear();
+            TabControls.Clear();
             foreach (ControlData control in message.Controls)
             {
                 var newview = ProcessControl(control);
@@ -586,16 +598,23 @@ namespace FenriZa.Services
 
         private async Task SendMessage (IFenriZaServerMessage message)
         {
-            // Each char is converted to a single byte with Convert.ToByte, which throws
-            // OverflowException for any char above 255, so the message text must stay within that
-            // range even though incoming frames are decoded as UTF-8.
-            var result = message.GetMessage().ToCharArray().Select(x => Convert.ToByte(x)).ToList();
+            // The text is sent as UTF-8, as incoming frames are decoded.
+            var result = Encoding.UTF8.GetBytes(message.GetMessage()).ToList();
             // Frames are wrapped as 0x01 + payload + 0x02, matching the layout AwaitMessage strips
             // on the receiving side.
             result.Insert(0, Convert.ToByte(1));
             result.Add(Convert.ToByte(2));
 
-            await client.WriteStream.WriteAsync(result.ToArray(), 0, result.ToArray().Length);
+            // One frame at a time: the heartbeat timer sends from another thread.
+            await Sending.WaitAsync();
+            try
+            {
+                await client.WriteStream.WriteAsync(result.ToArray(), 0, result.ToArray().Length);
+            }
+            finally
+            {
+                Sending.Release();
+            }
         }
 
         public void Dispose()

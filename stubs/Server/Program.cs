@@ -46,7 +46,7 @@ namespace Server
 				{
 					if (b == 2)
 					{
-						Console.WriteLine("< " + Encoding.Latin1.GetString(frame.ToArray()).TrimStart('\u0001'));
+						Console.WriteLine("< " + Encoding.UTF8.GetString(frame.ToArray()).TrimStart('\u0001'));
 						frame.Clear();
 					}
 					else

@@ -14,12 +14,12 @@ namespace FenriZa.Tests
 		private const string MainScreen = "ScreenLayout|Main|Label~0~0~2~1~Article~~~S1~lblArticle~~999`TextBox~0~1~2~1~~~~S1~txtArticle~~1"
 			+ "`Grid~0~2~4~2~~~~S2~grdStock~~2~Name^Qty#Bolt^5#Nut^7~Name#Qty~1#1`Button~0~4~2~1~OK~~txtArticle#grdStock~S1~btnOk~P1~3";
 
-		private static Rig Connect(string skin = Rig.Skin)
+		private static Rig Connect(string skinReply = "SkinInformation|" + Rig.Skin)
 		{
 			var rig = new Rig();
 			Settings.AutoLogin = true;
 			rig.Start();
-			rig.Handshake(skin);
+			rig.Handshake(skinReply);
 			return rig;
 		}
 
@@ -52,6 +52,10 @@ namespace FenriZa.Tests
 			Settings.DeviceId = "1";
 			rig.Start();
 			rig.WaitFor("button \"Login\"");
+			rig.Touch("type 2 x", "tap 7");
+			rig.WaitFor("alert \"Error\" \"Invalid port\" [OK]");
+			rig.Touch("ok");
+			Assert.Equal(("old.example", 1), (Settings.HostName, Settings.Port));
 			rig.Touch("type 1 127.0.0.1", "type 2 " + port, "type 3 scanner", "type 4 9", "tap 6", "tap 7");
 			rig.WaitFor("label \"Connecting\"");
 			rig.Accept();
@@ -65,10 +69,15 @@ namespace FenriZa.Tests
 		}
 
 		[Fact]
-		public void AutoLoginConnectsWithoutTheForm()
+		public void AutoLoginConnectsWithoutTheFormAndKeepsTheStoredSwitches()
 		{
-			using var rig = Connect();
+			using var rig = new Rig();
+			Settings.AutoLogin = true;
+			Settings.AutoShowKeyboard = true;
+			rig.Start();
+			rig.Handshake();
 			Assert.DoesNotContain("button \"Login\"", rig.Printed);
+			Assert.True(Settings.AutoLogin && Settings.AutoShowKeyboard);
 		}
 
 		[Theory]
@@ -104,9 +113,19 @@ namespace FenriZa.Tests
 		}
 
 		[Fact]
+		public void ServerScreenWithoutASkinShowsItsControlsUnstyled()
+		{
+			using var rig = Connect("Heartbeat");
+			rig.Send(MainScreen);
+			var screen = rig.WaitFor("list");
+			Assert.Contains("label \"Article\" cell 0,0 span 2x1 size 14" + Environment.NewLine, screen);
+			Assert.Contains("header \"Name\" cell 0,0 size 14 | \"Qty\" cell 1,0 size 14", screen);
+		}
+
+		[Fact]
 		public void ListGridIsBoldOnlyWhereItsSkinSaysFontWeightBold()
 		{
-			using var rig = Connect("SN^FontWeight~Normal|SB^FontWeight~Bold");
+			using var rig = Connect("SkinInformation|SN^FontWeight~Normal|SB^FontWeight~Bold");
 			rig.Send("ScreenLayout|Main|Grid~0~0~4~2~~~~SN~grdNormal~~1~A^B#a^b~A#B~1#1`Grid~0~2~4~2~~~~SB~grdBold~~2~C^D#c^d~C#D~1#1");
 			var screen = rig.WaitFor("list");
 			Assert.Contains("header \"A\" cell 0,0 size 14 | \"B\" cell 1,0 size 14" + Environment.NewLine, screen);
@@ -115,15 +134,19 @@ namespace FenriZa.Tests
 			Assert.Contains("row \"c\" cell 0,0 size 14 bold | \"d\" cell 1,0 size 14 bold", screen);
 		}
 
-		[Fact]
-		public void ButtonSendsTheTypedTextAndTheSelectedRow()
+		[Theory]
+		[InlineData("4711")]
+		[InlineData("Zürich €")]
+		public void ButtonSendsTheTypedTextAndTheSelectedRow(string text)
 		{
 			using var rig = Connect();
+			rig.Send("ScreenLayout|Start|TextBox~0~0~1~1~~~~~txtArticle~~1");
+			rig.WaitFor("[1] entry");
 			rig.Send(MainScreen);
 			rig.WaitFor("list");
-			rig.Touch("type 1 4711", "tap 3", "tap 4");
+			rig.Touch("type 1 " + text, "tap 3", "tap 4");
 			rig.WaitFor("label \"processing...\"");
-			Assert.Equal("ScreenLayoutConfirm|6|btnOk|P1|Single~txtArticle~4711`Row~grdStock~Name^Qty#Nut^7", rig.Receive());
+			Assert.Equal("ScreenLayoutConfirm|6|btnOk|P1|Single~txtArticle~" + text + "`Row~grdStock~Name^Qty#Nut^7", rig.Receive());
 		}
 
 		[Fact]
@@ -146,20 +169,28 @@ namespace FenriZa.Tests
 			Assert.Equal("Heartbeat|6", rig.Receive());
 		}
 
-		[Fact]
-		public void InvalidSubscriptionShowsAnAlertThenTheLoginForm()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void InvalidSubscriptionShowsAnAlertThenTheLoginForm(bool autoLogin)
 		{
 			using var rig = new Rig();
+			Settings.AutoLogin = autoLogin;
 			rig.Start();
-			rig.WaitFor("button \"Login\"");
-			rig.Touch("tap 7");
+			if (!autoLogin)
+			{
+				rig.WaitFor("button \"Login\"");
+				rig.Touch("tap 7");
+			}
 			rig.Accept();
 			rig.Send("RequestSubscriptionInformation");
 			rig.Receive();
 			rig.Send("InvalidSubscriptionInformation");
 			rig.WaitFor("alert \"Error\" \"Invalid subscriptioninfo\" [OK]");
 			rig.Touch("ok");
-			rig.WaitFor("button \"Login\"");
+			Assert.Contains("[6] switch " + (autoLogin ? "on" : "off"), rig.WaitFor("button \"Login\""));
+			rig.Touch("tap 6", "tap 7");
+			Assert.Equal(!autoLogin, Settings.AutoLogin);
 		}
 
 		[Fact]
@@ -186,13 +217,12 @@ namespace FenriZa.Tests
 		[Fact]
 		public async Task CrashIsReportedWithoutAskingAndEndsTheApp()
 		{
-			using var rig = new Rig();
-			rig.Start();
-			rig.WaitFor("button \"Login\"");
-			rig.Touch("type 2 x");
-			_ = rig.Phone.Touch("tap 7");
+			using var rig = Connect();
+			rig.Send("ScreenLayout|Main|TextBox~0~0~1~1~~~~~txtA~~1`Button~0~1~1~1~OK~~txtA~~btnOk~P1~3");
+			rig.WaitFor("button \"OK\"");
+			_ = rig.Phone.Touch("enter 1");
 			await rig.Phone.Ended.WaitAsync(TimeSpan.FromSeconds(10));
-			Assert.Contains("Crash report for YOUR_HOCKEYAPP_APP_ID sent: System.FormatException", rig.Printed);
+			Assert.Contains("Crash report for YOUR_HOCKEYAPP_APP_ID sent: System.Collections.Generic.KeyNotFoundException", rig.Printed);
 		}
 	}
 }

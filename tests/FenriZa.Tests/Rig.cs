@@ -34,6 +34,7 @@ namespace FenriZa.Tests
 			Settings.DeviceType = "griddevice";
 			Settings.DeviceId = "6";
 			Settings.AutoLogin = false;
+			Settings.AutoShowKeyboard = false;
 		}
 
 		public Phone Phone { get; } = new Phone();
@@ -118,20 +119,20 @@ namespace FenriZa.Tests
 				}
 				frame.Add((byte)b);
 			}
-			return Encoding.Latin1.GetString(frame.ToArray()).TrimStart('\u0001');
+			return Encoding.UTF8.GetString(frame.ToArray()).TrimStart('\u0001');
 		}
 
 		/// <summary>
 		/// The server's side of the handshake, for a device of the stored type and id.
 		/// </summary>
-		public void Handshake(string skin = Skin)
+		public void Handshake(string skinReply = "SkinInformation|" + Skin)
 		{
 			Accept();
 			Send("RequestSubscriptionInformation");
 			Assert.Equal("SubscriptionInformation|" + Settings.DeviceType + "|" + Settings.DeviceId + "|LicenseCode|Version", Receive());
 			Send("DeviceInformation|1|4|6");
 			Assert.Equal("RequestSkinInformation|" + Settings.DeviceId, Receive());
-			Send("SkinInformation|" + skin);
+			Send(skinReply);
 			Assert.Equal("StartProcess|" + Settings.DeviceId, Receive());
 		}
 
