@@ -66,51 +66,49 @@ namespace FenriZa.Controls
 		{
 			base.OnBindingContextChanged();
 
-			// Expects a Tuple of ControlData and SkinInformation; any other context makes dA null
+			// Expects a Tuple of ControlData and SkinInformation; any other context makes header null
 			// and the next line throws.
-			Tuple<ControlData, SkinInformation> dA = BindingContext as Tuple<ControlData, SkinInformation>;
-			ControlData data = dA.Item1;
-			SkinInformation style = dA.Item2;
+			Tuple<ControlData, SkinInformation> header = BindingContext as Tuple<ControlData, SkinInformation>;
+			ControlData control = header.Item1;
+			SkinInformation skin = header.Item2;
 
-			List<string> headers = data?.ColumnHeaders?.ToList();
-
-			if (data != null && data.ColumnHeaders != null && !string.IsNullOrEmpty(data.ColumnHeaders.First()))
+			if (control != null && control.ColumnHeaders != null && !string.IsNullOrEmpty(control.ColumnHeaders.First()))
 			{
 				// One star-sized column per width, so widths 1 and 3 give the columns a quarter
 				// and three quarters of the row.
-				for (int i = 0; i < data.ColumnWidths.Count; i++)
+				for (int i = 0; i < control.ColumnWidths.Count; i++)
 				{
-					ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(data.ColumnWidths[i], GridUnitType.Star) });
+					ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(control.ColumnWidths[i], GridUnitType.Star) });
 				}
 
 				// Grid isn't setting the header. This is a seperator for the grid at the moment.
 				Label l = new Label();
 				l.HorizontalOptions = LayoutOptions.Fill;
 				// Spans every header column so the grey band sits behind the whole header row.
-				Grid.SetColumnSpan(l, data.ColumnHeaders.Count);	// set span
-				l.BackgroundColor = Color.FromRgb(211, 211, 211);
+				Grid.SetColumnSpan(l, control.ColumnHeaders.Count);	// set span
+				l.BackgroundColor = Color.LightGray;
 				Children.Add(l);
 
-				if (data.ColumnHeaders != null && data.ColumnHeaders.Count > 0)
+				if (control.ColumnHeaders != null && control.ColumnHeaders.Count > 0)
 				{
-					for (int i = 0; i < data.ColumnHeaders.Count; i++)
+					for (int i = 0; i < control.ColumnHeaders.Count; i++)
 					{
 						// A zero width hides the column: no label is added. ColumnWidths needs at
 						// least as many entries as ColumnHeaders.
-						if (data.ColumnWidths[i] > 0)
+						if (control.ColumnWidths[i] > 0)
 						{
 							BBLabel label = new BBLabel();
-							label.Text = data.ColumnHeaders[i];
+							label.Text = control.ColumnHeaders[i];
 							label.HorizontalOptions = LayoutOptions.Start;  
 							label.VerticalOptions = LayoutOptions.Center;
 
-							if (data.StyleId != string.Empty)
+							if (control.StyleId != string.Empty)
 							{
-								if (style.Items.Any(x => x.Id == data.StyleId))
+								if (skin.Items.Any(x => x.Id == control.StyleId))
 								{
 									// Single throws if two skin items share the id; Any above only
 									// guards against none.
-									foreach (KeyValuePair<string, string> kvp in style.Items.Single(x => x.Id == data.StyleId).Values)
+									foreach (KeyValuePair<string, string> kvp in skin.Items.Single(x => x.Id == control.StyleId).Values)
 									{
 										switch (kvp.Key)
 										{
@@ -158,34 +156,34 @@ namespace FenriZa.Controls
 		{
 			base.OnBindingContextChanged();
 
-			Tuple<ControlData, List<string>, SkinInformation> dA = (Tuple < ControlData, List<string>, SkinInformation >)BindingContext;
-			ControlData style = dA?.Item1;
-			List<string> data = dA?.Item2;
-			SkinInformation info = dA?.Item3;
+			Tuple<ControlData, List<string>, SkinInformation> item = (Tuple<ControlData, List<string>, SkinInformation>)BindingContext;
+			ControlData control = item?.Item1;
+			List<string> row = item?.Item2;
+			SkinInformation skin = item?.Item3;
 
-			if (data != null)
+			if (row != null)
 			{
-				for (int i = 0; i < style.ColumnWidths.Count; i++)
+				for (int i = 0; i < control.ColumnWidths.Count; i++)
 				{
-					DataGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(style.ColumnWidths[i],GridUnitType.Star) });
+					DataGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(control.ColumnWidths[i],GridUnitType.Star) });
 				}
 
-				for (int i = 0; i < data.Count; i++)
+				for (int i = 0; i < row.Count; i++)
 				{
 					// ColumnWidths must have at least as many entries as the row has cells, or
 					// this index throws.
-					if (style.ColumnWidths[i] > 0)
+					if (control.ColumnWidths[i] > 0)
 					{
 						BBLabel label = new BBLabel();
-						label.Text = data[i];
+						label.Text = row[i];
 						label.HorizontalOptions = LayoutOptions.Start;
 						label.VerticalOptions = LayoutOptions.Center;
 
-						if (style.StyleId != string.Empty)
+						if (control.StyleId != string.Empty)
 						{
-							if (info.Items.Any(x => x.Id == style.StyleId))
+							if (skin.Items.Any(x => x.Id == control.StyleId))
 							{
-								foreach (KeyValuePair<string, string> kvp in info.Items.Single(x => x.Id == style.StyleId).Values)
+								foreach (KeyValuePair<string, string> kvp in skin.Items.Single(x => x.Id == control.StyleId).Values)
 								{
 									switch (kvp.Key)
 									{
