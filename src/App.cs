@@ -7,10 +7,6 @@ using Xamarin.Forms;
 
 namespace FenriZa
 {
-	using FenriZa.Messages;
-	using FenriZa.Models;
-	using FenriZa.Services;
-
 	using Color = Xamarin.Forms.Color;
 
 	/// <summary>
