@@ -213,9 +213,8 @@ namespace FenriZa.Services
 
             // tell the host the clients is ready, this starts the process
             await SendMessage(new StartProcessMessage { DeviceId = SubscriptionInformation.DeviceId });
-            var tcb = new System.Threading.TimerCallback(TimerTick);
             // Ticks every 5 seconds, starting after 5 seconds.
-            Timer = new System.Threading.Timer(tcb, null, 5000, 5000);
+            Timer = new System.Threading.Timer(TimerTick, null, 5000, 5000);
             LastMessage = DateTime.Now;
             
             // start processing
@@ -261,7 +260,6 @@ namespace FenriZa.Services
                             throw new Exception();
                         case FenriZaClientMessageType.DeviceInformation:
                             throw new Exception();
-                        // Reaching this case means the skin was not stored locally.
                         case FenriZaClientMessageType.SkinInformation:
                             // this is because we didn't have a local stored skin.
                             throw new Exception();
@@ -609,7 +607,7 @@ namespace FenriZa.Services
             await Sending.WaitAsync();
             try
             {
-                await client.WriteStream.WriteAsync(result.ToArray(), 0, result.ToArray().Length);
+                await client.WriteStream.WriteAsync(result.ToArray(), 0, result.Count);
             }
             finally
             {
